@@ -284,11 +284,11 @@ namespace quadaDex
                     }
                     else if (a.value is System.DateTime)
                     {
-                        str = str + "," + a.Field + " datetime default getdate()";
+                        str = str + "," + a.Field + " datetime default (datetime('now','localtime'))";
                     }
                 }
 
-                return this.ExecuteNonQuery(str.Substring(0,str.Length -1)+ ")", null);
+                return this.ExecuteNonQuery(str + ")", null);
             }
 
         }
