@@ -608,8 +608,8 @@ namespace quadaDex
                     command.Parameters["@name"].Value = Name;
                     command.Parameters.Add("@value", System.Data.DbType.String);
                     command.Parameters["@value"].Value = Value;
-                    command.Parameters.Add("@wctime", System.Data.DbType.DateTime);
-                    command.Parameters["@wctime"].Value = DateTime.Now;
+                    command.Parameters.Add("@savetime", System.Data.DbType.DateTime);
+                    command.Parameters["@savetime"].Value = DateTime.Now;
                     command.Connection = this.SQLite_cn;
                     command.ExecuteNonQuery();
                     command.Dispose();
