@@ -119,10 +119,10 @@ namespace quadaDex
                 this.SQLite_cn = new SQLiteConnection(connStr);
                 this.SQLite_cn.SetPassword(this.DbPassWord);
                 this.SQLite_cn.Open();
-                // GetSchema reads from the file. A file that cannot be read with the given
-                // password therefore fails here and returns -1, rather than failing on a later
-                // query.
-                SQLite_cn.GetSchema();
+                // The "Tables" collection is read from the file. A file that cannot be read with
+                // the given password therefore fails here and returns -1, rather than failing on
+                // a later query.
+                SQLite_cn.GetSchema("Tables");
                 return SQLite_cn.State==ConnectionState.Open?1:0;
             }
             catch
