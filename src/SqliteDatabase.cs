@@ -75,6 +75,8 @@ namespace quadaDex
                 // The password is applied before Open, so the file is opened with that key.
                 this.SQLite_cn.SetPassword( this.DbPassWord);
                 this.SQLite_cn.Open();
+                // Reading the "Tables" collection makes a wrong password fail here with -1.
+                SQLite_cn.GetSchema("Tables");
                 return 1;
             }
             catch
@@ -145,15 +147,15 @@ namespace quadaDex
         /// <summary>
         /// 连接指定文件目录的数据库或者如果不存在则创建
         /// </summary>
-        /// <returns>1:成功 -1:目录创建失败 -2:异常</returns>
+        /// <returns>1:成功 -1:目录创建失败或连接失败 -2:异常</returns>
         public int ConnOrCreateDb()
         {
             try
             {
                 string dir = Path.GetDirectoryName(this.DbPath);
                 // A new file is created by CreateDbByExample, which opens the connection and
-                // builds the attri tables. An existing file is only opened. In both cases this
-                // method returns 1, and the value ConnDb returns is not passed on.
+                // builds the attri tables, and 1 is returned. An existing file is only opened,
+                // and the value ConnDb returns is passed on.
                 if (!File.Exists(this.DbPath))
                 {
                     if (!Directory.Exists(dir))
@@ -169,8 +171,7 @@ namespace quadaDex
                     CreateDbByExample();
                     return 1;
                 }
-                this.ConnDb();
-                return 1;
+                return this.ConnDb();
 
             }
             catch
@@ -182,7 +183,7 @@ namespace quadaDex
         /// 连接指定文件目录的数据库或者如果不存在则创建
         /// </summary>
         /// <param name="PassWord"></param>
-        /// <returns>1:成功 -1:目录创建失败 -2:异常</returns>
+        /// <returns>1:成功 -1:目录创建失败或连接失败 -2:异常</returns>
         public int ConnOrCreateDb(string Path,string PassWord)
         {
             try
@@ -206,8 +207,7 @@ namespace quadaDex
                     CreateDbByExample();
                     return 1;
                 }
-                this.ConnDb();
-                return 1;
+                return this.ConnDb();
 
             }
             catch

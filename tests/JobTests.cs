@@ -190,6 +190,8 @@ namespace quadaDex.Tests
             Assert.Equal(1, p.ChangePwd("other"));
             p.Free();
             Assert.Equal(-1, db.ConnDb(path, "secret"));
+            Assert.Equal(-1, db.ConnOrCreateDb(path, "secret"));
+            Assert.Equal(-1, db.ConnOrCreateDb());
             Assert.Equal(1, db.ConnDb(path, "other"));
             Assert.Equal(new[] { "kept" }, db.ExecuteSQL("select item from attri1"));
         }
