@@ -187,9 +187,14 @@ namespace quadaDex
                 cmd.Parameters.AddRange(Parameter);
             }
             cmd.CommandText = sql;
-            int i = cmd.ExecuteNonQuery();
-            cmd.Dispose();
-            return i;
+            try
+            {
+                return cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                cmd.Dispose();
+            }
         }
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public int CreateDb(ryQuickSQL mySQL)

@@ -71,6 +71,7 @@ namespace quadaDex
                     Directory.CreateDirectory(dir);
                 }              
                 string connStr = string.Format("Data Source={0}", this.DbPath);
+                this.CloseDb();
                 this.SQLite_cn = new SQLiteConnection(connStr);
                 // The password is applied before Open, so the file is opened with that key.
                 this.SQLite_cn.SetPassword( this.DbPassWord);
@@ -118,6 +119,7 @@ namespace quadaDex
                 }                                
                 this.DbPassWord = PassWord;
                 string connStr = string.Format("Data Source={0}", this.DbPath);
+                this.CloseDb();
                 this.SQLite_cn = new SQLiteConnection(connStr);
                 this.SQLite_cn.SetPassword(this.DbPassWord);
                 this.SQLite_cn.Open();
@@ -612,8 +614,8 @@ namespace quadaDex
                     command.Parameters["@savetime"].Value = DateTime.Now;
                     command.Connection = this.SQLite_cn;
                     command.ExecuteNonQuery();
-                    command.Dispose();
                 }
+                command.Dispose();
                 // Returns 1 after the update and the optional insert both complete, and 0 if
                 // either throws. The table needs the columns name, value, savetime and createtime.
                 return 1;
@@ -726,9 +728,8 @@ namespace quadaDex
                 command.Parameters["@value"].Value = value;
                 SQLiteDataReader reader = command.ExecuteReader();
                 bool Result = false;
-                // Only the first matching row is looked at. With curId below zero, any match means
-                // the value exists. Otherwise the value counts as taken only when that first row
-                // belongs to another id.
+                // With curId below zero, any match means the value exists. Otherwise the row with
+                // that id is passed over, and the value counts as taken when another row matches.
                 while (reader.Read())
                 {
                     if (curId < 0)
@@ -740,7 +741,6 @@ namespace quadaDex
                     if (reader["id"].ToString() == curId.ToString())
                     {
                         Result = false;
-                        break;
                     }
                     else
                     {
