@@ -15,7 +15,6 @@ namespace quadaDex
         public string DbPath;//数据库存储路径
         public string DbPassWord;//数据库密码
 
-        // Methods
         public SqliteDatabase()
         {
             // Both fields start as empty strings, not null, so string work on them does not throw
@@ -37,10 +36,6 @@ namespace quadaDex
         /// <param name="PassWord">数据库的密码</param>
         public SqliteDatabase(string DbFilePath,string PassWord)
         {
-            this.DbPath = "";
-            this.DbPassWord = "";
-            // The password stays empty until SetPathPwd or a ConnDb or ConnOrCreateDb overload
-            // that takes one is called.
             this.DbPath = DbFilePath;  
             this.DbPassWord = PassWord;
         }
@@ -50,7 +45,8 @@ namespace quadaDex
         /// <param name="DbFilePath"></param>
         public SqliteDatabase(string DbFilePath)
         {
-            this.DbPath = "";
+            // The password stays empty until SetPathPwd or a ConnDb or ConnOrCreateDb overload
+            // that takes one is called.
             this.DbPassWord = "";
             this.DbPath = DbFilePath;          
         }
