@@ -257,11 +257,9 @@ namespace quadaDex
                 // returns -1.
                 if (commandParameters.Length > 0)
                 {
-                    SQLiteParameter[] sqliteParameterArray = commandParameters;
-                    for (int i = 0; i < sqliteParameterArray.Length; i++)
+                    for (int i = 0; i < commandParameters.Length; i++)
                     {
-                        SQLiteParameter sqliteParameter = sqliteParameterArray[i];
-                        command.Parameters.Add(sqliteParameter);
+                        command.Parameters.Add(commandParameters[i]);
                     }
                 }
                 command.Connection = SQLite_cn;
