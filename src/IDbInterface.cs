@@ -8,7 +8,7 @@ namespace quadaDex
     /// </summary>
     public interface IDbInterface
     {
-        int ConnDb(string sql);
+        int ConnDb(string pathPwd);
         int CloseDb();
         int GetCount(string tableName, string wheresql);
         int ChangePwd(string newPwd);

@@ -14,16 +14,16 @@ namespace quadaDex
         private List<SQLIitem> list_param;
 
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
-        public int ConnDb(string sql)
+        public int ConnDb(string pathPwd)
         {
             // The argument is "path" or "path|password". Only the first two parts are used, and a
             // lone path opens with an empty password.
-            string[] a = sql.Split('|');
+            string[] a = pathPwd.Split('|');
             if (a.Length == 1)
             {
                 // The token is replaced with the application's startup folder, so a path can be
                 // relative to the executable.
-                return myDb.ConnDb(sql.Replace("{3D93094F-4F56-4220-B382-E6D0325A23ED}", Application.StartupPath), "");
+                return myDb.ConnDb(pathPwd.Replace("{3D93094F-4F56-4220-B382-E6D0325A23ED}", Application.StartupPath), "");
             }
             return myDb.ConnDb(a[0].Replace("{3D93094F-4F56-4220-B382-E6D0325A23ED}", System.Windows.Forms.Application.StartupPath), a[1]);
         }
