@@ -25,7 +25,7 @@ namespace quadaDex
                 // relative to the executable.
                 return myDb.ConnDb(pathPwd.Replace("{3D93094F-4F56-4220-B382-E6D0325A23ED}", Application.StartupPath), "");
             }
-            return myDb.ConnDb(a[0].Replace("{3D93094F-4F56-4220-B382-E6D0325A23ED}", System.Windows.Forms.Application.StartupPath), a[1]);
+            return myDb.ConnDb(a[0].Replace("{3D93094F-4F56-4220-B382-E6D0325A23ED}", Application.StartupPath), a[1]);
         }
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public int CloseDb()
@@ -45,7 +45,7 @@ namespace quadaDex
 
             // Every parameter added through AddParameter is bound here. They stay in the list
             // until ClearParameter or Free runs, so a later count reuses them.
-            return Convert.ToInt32((myDb.ExecuteSQL(sql, (System.Data.SQLite.SQLiteParameter[])this.GetParameter(),"SQLite"))[0]);
+            return Convert.ToInt32((myDb.ExecuteSQL(sql, (SQLiteParameter[])this.GetParameter(),"SQLite"))[0]);
         }
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public int ChangePwd(string newPwd)
@@ -66,13 +66,13 @@ namespace quadaDex
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public object[] GetParameter()
         {
-            System.Data.SQLite.SQLiteParameter[] obj = new System.Data.SQLite.SQLiteParameter[this.list_param.Count];
+            SQLiteParameter[] obj = new SQLiteParameter[this.list_param.Count];
             for (int i = 0; i < this.list_param.Count; i++)
             {
                 SQLIitem a = this.list_param[i];
                 // Any leading '@' is trimmed and one is added back, so "id" and "@id" give the
                 // same parameter name.
-                obj[i] = new System.Data.SQLite.SQLiteParameter("@" + a.Field.TrimStart('@'), a.value);
+                obj[i] = new SQLiteParameter("@" + a.Field.TrimStart('@'), a.value);
             }
             return obj;
         }
@@ -81,16 +81,16 @@ namespace quadaDex
         {
             // Fields from List come first and List_param entries follow, in the order they appear
             // in each list.
-            System.Data.SQLite.SQLiteParameter[] obj = new System.Data.SQLite.SQLiteParameter[mySQL.List.Count + mySQL.List_param.Count];
+            SQLiteParameter[] obj = new SQLiteParameter[mySQL.List.Count + mySQL.List_param.Count];
             for (int i = 0; i < mySQL.List.Count; i++)
             {
                 SQLIitem a = mySQL.List[i];
-                obj[i] = new System.Data.SQLite.SQLiteParameter("@" + a.Field.TrimStart('@'), a.value);
+                obj[i] = new SQLiteParameter("@" + a.Field.TrimStart('@'), a.value);
             }
             for (int i = mySQL.List.Count; i < mySQL.List.Count + mySQL.List_param.Count; i++)
             {
                 SQLIitem a = mySQL.List_param[i - mySQL.List.Count];
-                obj[i] = new System.Data.SQLite.SQLiteParameter("@" + a.Field.TrimStart('@'), a.value);
+                obj[i] = new SQLiteParameter("@" + a.Field.TrimStart('@'), a.value);
             }
             return obj;
         }
